@@ -217,7 +217,7 @@ namespace RumbleTest
                 // times.
                 if ( mouseClicked && mouseClickedOld == false && mouseOpenTimer <= 0.0f && IsActive)
                 {
-                    Process.Start("http://" + urlStr);
+                    Process.Start(new ProcessStartInfo("http://" + urlStr) { UseShellExecute = true });
                     mouseOpenTimer = mouseOpenTimeMax;
                 }
             }
