@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -35,10 +37,16 @@ public static unsafe class StartupHook
     static readonly Dictionary<int, IntPtr> pads = new Dictionary<int, IntPtr>();
 
     /// <summary>
-    /// Loads SDL, starts its joystick and game controller parts, and starts reading commands.
+    /// In the game's process, loads SDL, starts its joystick and game controller parts, and starts
+    /// reading commands.
     /// </summary>
     public static void Initialize()
     {
+        // dotnet run, its build and the content builder inherit the hook too: only the game takes it.
+        if (!Assembly.GetEntryAssembly().GetReferencedAssemblies().Any(name => name.Name == "MonoGame.Framework"))
+        {
+            return;
+        }
         string local = Path.Combine(AppContext.BaseDirectory, "runtimes", RuntimeInformation.RuntimeIdentifier, "native", "libSDL2-2.0.so.0");
         sdl = NativeLibrary.Load(File.Exists(local) ? local : "libSDL2-2.0.so.0");
         ((delegate* unmanaged<uint, int>)Function("SDL_InitSubSystem"))(InitJoystick | InitGameController);
