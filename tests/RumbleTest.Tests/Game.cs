@@ -42,8 +42,16 @@ namespace RumbleTest.Tests
             Process = Process.Start(info);
             Process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
             Process.BeginOutputReadLine();
-            Window = Xdotool("search --sync --onlyvisible --name RumbleTest").Split('\n')[0];
-            Xdotool("windowfocus --sync " + Window);
+            try
+            {
+                Window = Xdotool("search --sync --onlyvisible --name RumbleTest").Split('\n')[0];
+                Xdotool("windowfocus --sync " + Window);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public string[] Lines
