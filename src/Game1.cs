@@ -120,10 +120,16 @@ namespace RumbleTest
 
             // Allows the game to exit
             if (pad.Back == ButtonState.Pressed)
+            {
                 CleanUpExit();
+                return;
+            }
 
             if (Keyboard.GetState().IsKeyDown(Keys.Escape))
+            {
                 CleanUpExit();
+                return;
+            }
 
             int c;
             float leftTrigger;

@@ -10,17 +10,25 @@ namespace RumbleTest.Tests
     public class GameTests
     {
         const string Page = "http://www.samplestudio.example/rmpshkr.html";
+        /// <summary>
+        /// Pad one's motors stopped: once exiting stops them, nothing may start them again.
+        /// </summary>
+        const string Stop = "pad 1 rumble 0.00 0.00";
 
         [Fact]
-        public void Start_ShowsTheWindowUntilEscapeExits()
+        public void Start_ShowsTheWindowUntilEscapeStopsTheMotorsAndExits()
         {
-            using var game = new Game();
+            using var game = new Game(pads: true);
             Assert.Contains("Geometry: 1024x768", Game.Xdotool("getwindowgeometry " + game.Window));
             Thread.Sleep(2000);
             Assert.False(game.Process.HasExited);
+            game.Send("1 right 0");
+            game.Key("space");
+            game.WaitFor("pad 1 rumble 1.00 1.00");
             game.Key("Escape");
             game.WaitForExit();
             Assert.Equal(0, game.Process.ExitCode);
+            Assert.Equal(new[] { Stop }, game.Lines.Where(l => l.StartsWith("pad 1 ")).SkipWhile(l => l != Stop).Distinct());
         }
 
         [Fact]
@@ -77,7 +85,7 @@ namespace RumbleTest.Tests
             game.Send("1 back 1");
             game.WaitForExit();
             Assert.Equal(0, game.Process.ExitCode);
-            Assert.Equal("pad 1 rumble 0.00 0.00", game.Lines.Last(l => l.StartsWith("pad 1 ")));
+            Assert.Equal(new[] { Stop }, game.Lines.Where(l => l.StartsWith("pad 1 ")).SkipWhile(l => l != Stop).Distinct());
         }
 
         [Fact]
