@@ -10,10 +10,15 @@ namespace RumbleTest.Tests
     public class GameTests
     {
         const string Page = "http://www.samplestudio.example/rmpshkr.html";
+
         /// <summary>
-        /// Pad one's motors stopped: once exiting stops them, nothing may start them again.
+        /// Once exiting stops pad one's motors, nothing may start them again.
         /// </summary>
-        const string Stop = "pad 1 rumble 0.00 0.00";
+        static void AssertPadOneStaysStopped(Game game)
+        {
+            const string stop = "pad 1 rumble 0.00 0.00";
+            Assert.Equal(new[] { stop }, game.Lines.Where(l => l.StartsWith("pad 1 ")).SkipWhile(l => l != stop).Distinct());
+        }
 
         [Fact]
         public void Start_ShowsTheWindowUntilEscapeStopsTheMotorsAndExits()
@@ -28,7 +33,7 @@ namespace RumbleTest.Tests
             game.Key("Escape");
             game.WaitForExit();
             Assert.Equal(0, game.Process.ExitCode);
-            Assert.Equal(new[] { Stop }, game.Lines.Where(l => l.StartsWith("pad 1 ")).SkipWhile(l => l != Stop).Distinct());
+            AssertPadOneStaysStopped(game);
         }
 
         [Fact]
@@ -85,7 +90,7 @@ namespace RumbleTest.Tests
             game.Send("1 back 1");
             game.WaitForExit();
             Assert.Equal(0, game.Process.ExitCode);
-            Assert.Equal(new[] { Stop }, game.Lines.Where(l => l.StartsWith("pad 1 ")).SkipWhile(l => l != Stop).Distinct());
+            AssertPadOneStaysStopped(game);
         }
 
         [Fact]
