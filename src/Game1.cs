@@ -115,11 +115,8 @@ namespace RumbleTest
         protected override void Update(GameTime gameTime)
         {
             // Back on player one only, not on any pad, exits the program.
-            GamePadState leftState = GamePad.GetState(PlayerIndex.One);
-            GamePadButtons pad = leftState.Buttons;
-
             // Allows the game to exit
-            if (pad.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
             {
                 CleanUpExit();
                 return;
