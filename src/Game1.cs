@@ -102,7 +102,7 @@ namespace RumbleTest
         {
             for ( int c = 0; c < padState.Length; c++)
             {
-                GamePad.SetVibration(((PlayerIndex)c), 0, 0);
+                GamePad.SetVibration((PlayerIndex)c, 0, 0);
             }
 
             Exit();
@@ -136,7 +136,7 @@ namespace RumbleTest
             // For example, a trigger at 0.5 with scale 1.0 gives 0.5.
             for ( c = 0; c < padState.Length; c++)
             {
-                padState[c] = GamePad.GetState(((PlayerIndex)c));
+                padState[c] = GamePad.GetState((PlayerIndex)c);
 
                 leftTrigger = padState[c].Triggers.Left;
                 rightTrigger = padState[c].Triggers.Right;
@@ -183,7 +183,7 @@ namespace RumbleTest
             // the totals decides the motor values sent this frame.
             for (c = 0; c < padState.Length; c++)
             {
-                padState[c] = GamePad.GetState(((PlayerIndex)c));
+                padState[c] = GamePad.GetState((PlayerIndex)c);
                 // Totals at or below smallFudge (0.005) count as idle, so a trigger resting just
                 // off zero neither shows as rumbling nor keeps a motor spinning.
                 if ( leftMotorTotal[c] > smallFudge || rightMotorTotal[c] > smallFudge )
@@ -191,7 +191,7 @@ namespace RumbleTest
                     rumble[c] = true;
 
 
-                    GamePad.SetVibration(((PlayerIndex)c), leftMotorTotal[c], rightMotorTotal[c]);
+                    GamePad.SetVibration((PlayerIndex)c, leftMotorTotal[c], rightMotorTotal[c]);
 
                 }
                 else
@@ -203,7 +203,7 @@ namespace RumbleTest
 
                     rumble[c] = false;
 
-                    GamePad.SetVibration(((PlayerIndex)c), 0, 0);
+                    GamePad.SetVibration((PlayerIndex)c, 0, 0);
 
 
                 }
