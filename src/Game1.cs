@@ -246,8 +246,8 @@ namespace RumbleTest
             GraphicsDevice.Clear(Color.Black);
 
             Vector2 pos = new Vector2(20.0f, 20.0f);
-            Vector2 pos2 = new Vector2(650.0f, 0.0f);
-            Vector2 pos3 = new Vector2(800.0f, 0.0f);
+            Vector2 leftPos = new Vector2(650.0f, 0.0f);
+            Vector2 rightPos = new Vector2(800.0f, 0.0f);
 
             spriteBatch.Begin();
             spriteBatch.DrawString(font, "Sample Studio RUMBLE TEST", pos, Color.White);
@@ -280,12 +280,12 @@ namespace RumbleTest
                 spriteBatch.DrawString(font, s, pos, padState[c].IsConnected ? Color.White : Color.Tomato, 0.0f, Vector2.Zero, smallScale, SpriteEffects.None, 0.0f);
 
                 s = "Left " + leftMotorTotal[c];
-                pos2.Y = pos.Y;
-                spriteBatch.DrawString(font, s, pos2, padState[c].IsConnected ? Color.White : Color.Tomato, 0.0f, Vector2.Zero, smallScale, SpriteEffects.None, 0.0f);
+                leftPos.Y = pos.Y;
+                spriteBatch.DrawString(font, s, leftPos, padState[c].IsConnected ? Color.White : Color.Tomato, 0.0f, Vector2.Zero, smallScale, SpriteEffects.None, 0.0f);
 
                 s = "Right " + rightMotorTotal[c];
-                pos3.Y = pos.Y;
-                spriteBatch.DrawString(font, s, pos3, padState[c].IsConnected ? Color.White : Color.Tomato, 0.0f, Vector2.Zero, smallScale, SpriteEffects.None, 0.0f);
+                rightPos.Y = pos.Y;
+                spriteBatch.DrawString(font, s, rightPos, padState[c].IsConnected ? Color.White : Color.Tomato, 0.0f, Vector2.Zero, smallScale, SpriteEffects.None, 0.0f);
 
                 pos.Y += 50;
             }
